@@ -1276,6 +1276,7 @@ namespace WebEcs
         else
         {
           WriteCaptureLogMessage("Could not find drop box '" + sDropBoxName + "'", 0);
+          break;
         }
       }
 
@@ -1331,6 +1332,8 @@ namespace WebEcs
             element.outerText = "";
           }
         }
+
+        if (!bFoundDropBox) break;
       }
 
       if (bFoundDropBox == true)
@@ -2113,6 +2116,27 @@ namespace WebEcs
     }
 
     // get methods that work on frames
+
+    private IHTMLDocument2 GetDocument2FromFrame(string sFrameName)
+    {
+      ArrayList alFrameList = new ArrayList();
+      alFrameList.Add(sFrameName);
+
+      return GetDocument2FromFrameList(alFrameList);
+    }
+
+    private IHTMLDocument2 GetDocument2FromFrameList(ArrayList alFrameList)
+    {
+      IHTMLDocument2 doc = (IHTMLDocument2)webMain.Document.DomDocument;
+
+      foreach (object oFrameName in alFrameList)
+      {
+        object oFrame = oFrameName;
+        doc = ((IHTMLWindow2)doc.frames.item(ref oFrame)).document;
+      }
+
+      return doc;
+    }
 
     private HTMLInputElement GetElementInFrame(string sFrameName, string sElementName)
     {

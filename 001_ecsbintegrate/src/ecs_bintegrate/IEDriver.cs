@@ -1302,6 +1302,7 @@ namespace WebEcs
 					WriteCaptureLogMessage("Could not find option '" + SelectedValue + "' for drop box '" + DropBoxName + "'", 0);
 					System.Console.WriteLine("Unable to set drop box value. Possible causes: Drop box " + DropBoxName + " not found or " + SelectedValue + " is an invalid selection in the drop box");
 					WriteCaptureLogMessage("IE Driver method SetDropBoxSelectedValue() complete", 0);
+					return "";
 				}
 			}
 			WriteCaptureLogMessage("IE Driver method SetDropBoxSelectedValue() complete", 0);
@@ -1349,6 +1350,7 @@ namespace WebEcs
 				else
 				{
 					WriteCaptureLogMessage("Could not find drop box '" + sDropBoxName + "'", 0);
+					break;
 				}
 			}
 			WriteCaptureLogMessage("IE Driver method SetDropBoxWithFilter() complete", 0);
@@ -1389,6 +1391,7 @@ namespace WebEcs
 							HtmlElement.outerText = "";
 					}
 				}
+				if(!DropBoxFound) break;
 			}
 			// This means that we couldn't find the box!
 			//
@@ -2063,6 +2066,17 @@ namespace WebEcs
                 form.submit();
             }
 			this.WaitForPage();
+		}
+
+		private IHTMLDocument2 Document2FromFrameList(ArrayList FrameList)
+		{
+			IHTMLDocument2 htmldoc = (IHTMLDocument2)this.ieMain.Document;
+			foreach (object FrameName in FrameList)
+			{
+				object Frame = FrameName;
+				htmldoc = ((IHTMLWindow2)htmldoc.frames.item(ref Frame)).document;
+			}
+			return htmldoc;
 		}
 
 		public void EditBoxInFrameSet(ArrayList FrameList, string Editboxname, string Value)
