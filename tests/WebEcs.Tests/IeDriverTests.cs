@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Net;
+using System.Threading.Tasks;
 using System.Xml;
 using SHDocVw;
 using WebEcs;
@@ -197,12 +197,20 @@ public class IeDriverTests : IDisposable
 
 		Open("/pick", DROP_BOXES);
 		Assert.Equal("Gold 2024 East", ie.SetDropBoxWithFilters("plan", "Gold", "2024", "East", false));
-		Assert.False(ie.SetDropBoxSelectedValue("state", "Ohio", false));
+		Assert.False(Within(() => ie.SetDropBoxSelectedValue("state", "Ohio", false)));
 		Open("/pick", DROP_BOXES);
-		Assert.Equal("", ie.SetDropBoxReturnValue("state", "Ohio", false));
-		Assert.Equal("", ie.SetDropBoxWithFilter("plan", "Gold", "North", false));
+		Assert.Equal("", Within(() => ie.SetDropBoxReturnValue("state", "Ohio", false)));
+		Assert.Equal("", Within(() => ie.SetDropBoxWithFilter("plan", "Gold", "North", false)));
 		Open("/pick", DROP_BOXES);
-		Assert.Equal("", ie.SetDropBoxWithFilters("plan", "Gold", "2025", "East", false));
+		Assert.Equal("", Within(() => ie.SetDropBoxWithFilters("plan", "Gold", "2025", "East", false)));
+	}
+
+	// a drop-box walk that does not end fails instead of hanging the run
+	static T Within<T>(Func<T> walk)
+	{
+		Task<T> task = Task.Run(walk);
+		Assert.True(task.Wait(30000), "the drop-box walk did not end");
+		return task.Result;
 	}
 
 	[Fact]
