@@ -117,8 +117,6 @@ namespace mshtml
 			frames = framesIn;
 		}
 
-		public int length { get { return frames.Count; } }
-
 		public object item(ref object pvarIndex)
 		{
 			string sName = pvarIndex as string;
