@@ -3,6 +3,7 @@ using System.Collections;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text.RegularExpressions;
 using Microsoft.Win32;
 using SHDocVw;
@@ -29,6 +30,13 @@ public class WebEcsBaseTests : IDisposable
 	string Errors()
 	{
 		return workspace.Read(WebEcsBase.WEB_ECS_ERROR_FILE);
+	}
+
+	// the error file's entries as "type:message"
+	string[] ErrorEntries()
+	{
+		return Regex.Matches(Errors(), "<ErrorType>(\\d+)</ErrorType>\\s*<ErrorMessage>([^<]*)<").Cast<Match>()
+			.Select(m => m.Groups[1].Value + ":" + WebUtility.HtmlDecode(m.Groups[2].Value)).ToArray();
 	}
 
 	[Fact]
@@ -64,8 +72,7 @@ public class WebEcsBaseTests : IDisposable
 
 		agent.WriteErrorFile("Login failed", agent.USER_LOGIN_ERROR);
 		agent.WriteExceptionError("Upload", new InvalidOperationException("no file"));
-		Assert.Equal(new[] { "5:Login failed", "9:Exception Error: Upload! no file" },
-			Regex.Matches(Errors(), "<ErrorType>(\\d+)</ErrorType>\\s*<ErrorMessage>([^<]*)<").Cast<Match>().Select(m => m.Groups[1].Value + ":" + m.Groups[2].Value));
+		Assert.Equal(new[] { "5:Login failed", "9:Exception Error: Upload! no file" }, ErrorEntries());
 		Assert.Contains("<LogMessage>Exception Error: Upload! no file</LogMessage>", Capture());
 
 		agent.WriteActivityFile("Logging in");
@@ -221,14 +228,8 @@ public class WebEcsBaseTests : IDisposable
 			Assert.True(agent.CheckForUrlNotRetrievedError(ie, site.Url + "proxy"));
 			ie.Quit();
 
-			Assert.Equal(new[] { "3:The website's security certificate could not be verified!", "3:Cannot access '" + site.Url + "proxy' !" },
-				Regex.Matches(Errors(), "<ErrorType>(\\d+)</ErrorType>\\s*<ErrorMessage>([^<]*)<").Cast<Match>().Select(m => m.Groups[1].Value + ":" + WebUtilityDecode(m.Groups[2].Value)));
+			Assert.Equal(new[] { "3:The website's security certificate could not be verified!", "3:Cannot access '" + site.Url + "proxy' !" }, ErrorEntries());
 		}
-	}
-
-	static string WebUtilityDecode(string text)
-	{
-		return System.Net.WebUtility.HtmlDecode(text);
 	}
 
 	[Fact]
