@@ -159,6 +159,11 @@ public class IeDriverTests : IDisposable
 		Assert.True(ie.ClickLinkWithFilters("835", "new", "none", false));
 		Assert.Equal(site.Url + "f/835-new", ie.GetLocationUrl());
 
+		// the name must be there whichever filter matches
+		Open("/files", "<html><body><a href='/f/help-997'>About 997</a> <a href='/f/dl-997'>Download 997</a></body></html>");
+		Assert.True(ie.ClickLinkWithFilters("Download", "999", "997", false));
+		Assert.Equal(site.Url + "f/dl-997", ie.GetLocationUrl());
+
 		Open("/files", page);
 		Assert.True(ie.ClickLinkWithoutFilters("old", "835", "icon", false));
 		Assert.Equal(site.Url + "f/999-old", ie.GetLocationUrl());

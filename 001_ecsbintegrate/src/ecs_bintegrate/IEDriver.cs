@@ -1037,7 +1037,7 @@ namespace WebEcs
 				IHTMLElement HtmlElement = (IHTMLElement)enumer.Current;
 				if (HtmlElement.tagName.ToUpper().Equals("A")){
 					string szOuterHTML = HtmlElement.outerHTML;
-					if (((szOuterHTML.ToUpper().IndexOf(sLinkName.ToUpper()) >= 0) && (szOuterHTML.ToUpper().IndexOf(sFilter1.ToUpper()) >= 0)) || (szOuterHTML.ToUpper().IndexOf(sFilter2.ToUpper()) >= 0)){
+					if ((szOuterHTML.ToUpper().IndexOf(sLinkName.ToUpper()) >= 0) && ((szOuterHTML.ToUpper().IndexOf(sFilter1.ToUpper()) >= 0) || (szOuterHTML.ToUpper().IndexOf(sFilter2.ToUpper()) >= 0))){
 						WriteCaptureLogMessage("Link found, clicking link '" + sLinkName + "'", 0);
 						System.Threading.Thread.Sleep(3000);
 						HtmlElement.click();
