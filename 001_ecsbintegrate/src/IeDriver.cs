@@ -206,8 +206,11 @@ namespace WebEcs
 
       string szTimeStamp = "[" + DateTime.Now.ToLongTimeString() + "] ";
 
-      IedXmlCaptureWriter.WriteElementString(IED_LOG_MESSAGE, szTimeStamp + szLogMessage);
-      IedXmlCaptureWriter.Flush();
+      lock (IedXmlCaptureWriter)
+      {
+        IedXmlCaptureWriter.WriteElementString(IED_LOG_MESSAGE, szTimeStamp + szLogMessage);
+        IedXmlCaptureWriter.Flush();
+      }
     }
 
     public void WriteActivityFile(string szMessage)
@@ -320,6 +323,7 @@ namespace WebEcs
 
       while (webMain.ReadyState != WebBrowserReadyState.Complete || webMain.IsBusy == true)
       {
+        Application.DoEvents();
       }
 
       tmrElapsed.Stop();
@@ -346,6 +350,8 @@ namespace WebEcs
 
       while (webMain.ReadyState != WebBrowserReadyState.Complete || webMain.IsBusy == true)
       {
+        Application.DoEvents();
+
         if (bWaitTimerCanceled == true)
         {
           tmrElapsed.Stop();
@@ -524,7 +530,7 @@ namespace WebEcs
       while (e.MoveNext())
       {
         element = (HTMLInputElement)e.Current;
-        if (((DispHTMLInputElement)element).outerText == sElementValue)
+        if (((DispHTMLInputElement)element).value == sElementValue || ((DispHTMLInputElement)element).outerText == sElementValue)
         {
           WriteCaptureLogMessage("IE Driver method GetInputElementByValueOnce() complete", 0);
           return element;
@@ -1262,6 +1268,7 @@ namespace WebEcs
 
             if (element.innerText.Trim().Length == 0)
             {
+              bFoundDropBox = false;
               break;
             }
 
@@ -1326,6 +1333,7 @@ namespace WebEcs
 
             if (element.innerText.Trim().Length == 0)
             {
+              bFoundDropBox = false;
               break;
             }
 
@@ -1400,6 +1408,7 @@ namespace WebEcs
 
           ((IHTMLFormElement)element).submit();
           bFoundLegend = true;
+          break;
         }
       }
 
@@ -1525,9 +1534,11 @@ namespace WebEcs
 
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
-      StreamWriter wrtMyTextFile = new StreamWriter(sFilePathName);
-      wrtMyTextFile.Write(((DispHTMLDocument)doc).body.innerText);
-      wrtMyTextFile.Close();
+      using (StreamWriter wrtMyTextFile = new StreamWriter(sFilePathName))
+      {
+        wrtMyTextFile.Write(((DispHTMLDocument)doc).body.innerText);
+        wrtMyTextFile.Close();
+      }
 
       WriteCaptureLogMessage("IE Driver method CreateTextFileFromDocument() complete", 0);
    }
@@ -1538,9 +1549,11 @@ namespace WebEcs
 
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
-      StreamWriter wrtMyTextFile = new StreamWriter(sFilePathName);
-      wrtMyTextFile.Write(((DispHTMLDocument)doc).body.innerHTML);
-      wrtMyTextFile.Close();
+      using (StreamWriter wrtMyTextFile = new StreamWriter(sFilePathName))
+      {
+        wrtMyTextFile.Write(((DispHTMLDocument)doc).body.innerHTML);
+        wrtMyTextFile.Close();
+      }
 
       WriteCaptureLogMessage("IE Driver method CreateHtmlFileFromDocument() complete", 0);
     }
@@ -1685,7 +1698,7 @@ namespace WebEcs
                 WriteCaptureLogMessage("Found file name '" + element.innerHTML + "'", 0);
                 string szTemp1 = element.innerText;
                 string szTemp2 = element.outerHTML;
-                htFileList.Add(szTemp1, szTemp2);
+                htFileList[szTemp1] = szTemp2;
               }
             }
           }
@@ -1736,7 +1749,7 @@ namespace WebEcs
                       WriteCaptureLogMessage("Found file name '" + element.innerHTML + "'", 0);
 
                       // fill up hash table
-                      htFileList.Add(szFileName, szLinkSetup);
+                      htFileList[szFileName] = szLinkSetup;
                     }
                   }
                 }
@@ -1860,7 +1873,7 @@ namespace WebEcs
 
                 WriteCaptureLogMessage("Found file name '" + element.innerHTML + "'", 0);
 
-                htFileList.Add(szFileName, szFilePath);
+                htFileList[szFileName] = szFilePath;
               }
             }
           }
@@ -2983,6 +2996,7 @@ namespace WebEcs
     public void DownloadFileAlternate(string sUri, string sFilePath)
     {
       HttpWebResponse response = null;
+      FileStream fs = null;
 
       try
       {
@@ -2993,7 +3007,7 @@ namespace WebEcs
         response = (HttpWebResponse)request.GetResponse();
 
         Stream streamResponse = response.GetResponseStream();
-        FileStream fs = new FileStream(sFilePath, FileMode.Create);
+        fs = new FileStream(sFilePath, FileMode.Create);
         byte[] bytBuffer = new byte[256];
 
         int iBytesRead = streamResponse.Read(bytBuffer, 0, bytBuffer.Length);
@@ -3008,8 +3022,12 @@ namespace WebEcs
         streamResponse.Close();
         response.Close();
       }
-      catch (WebException)
+      catch (Exception)
       {
+        if (fs != null)
+        {
+          fs.Close();
+        }
         if (response != null)
         {
           response.Close();

@@ -210,31 +210,35 @@ namespace WebEcs
 		***********************************************************************************************************/
 		public void WriteCaptureFile(string sLogMessage, int iMode)
 		{
-			// tell the XML file writer to indent the XML file
-			if(iMode == 1)
+			// the capture log is also written by the user abort timer and the IE driver's timers
+			lock(XmlCaptureWriter)
 			{
-				XmlCaptureWriter.Formatting	= System.Xml.Formatting.Indented;
-			}
+				// tell the XML file writer to indent the XML file
+				if(iMode == 1)
+				{
+					XmlCaptureWriter.Formatting	= System.Xml.Formatting.Indented;
+				}
 
-			// just write the capture entry
-			if(iMode == 3)
-			{
-				XmlCaptureWriter.WriteElementString(CAPTURE_LOG_MESSAGE, sLogMessage);
-			}
-			else
-			{
-				string sHoldTime	= "[" + DateTime.Now.ToLongTimeString() + "] ";
-				XmlCaptureWriter.WriteElementString(CAPTURE_LOG_MESSAGE, sHoldTime + sLogMessage);
-			}
+				// just write the capture entry
+				if(iMode == 3)
+				{
+					XmlCaptureWriter.WriteElementString(CAPTURE_LOG_MESSAGE, sLogMessage);
+				}
+				else
+				{
+					string sHoldTime	= "[" + DateTime.Now.ToLongTimeString() + "] ";
+					XmlCaptureWriter.WriteElementString(CAPTURE_LOG_MESSAGE, sHoldTime + sLogMessage);
+				}
 
-			// close the capture file?
-			if(iMode == 2)
-			{
-				XmlCaptureWriter.Close();
-			}
-			else
-			{
-				XmlCaptureWriter.Flush();
+				// close the capture file?
+				if(iMode == 2)
+				{
+					XmlCaptureWriter.Close();
+				}
+				else
+				{
+					XmlCaptureWriter.Flush();
+				}
 			}
 		}	// end WriteCaptureFile()
 
@@ -489,6 +493,7 @@ namespace WebEcs
 						rkSoftwareClasses.SetValue("", "WordPad.Document.1");
 						rkSoftwareClasses.Close();
 					}
+					rkSoftwareClasses.Close();
 
 					string sLocalMachineDownloadType = @"Software\Classes\" + sDownload;
 					rkLocalMachine					= Registry.LocalMachine.OpenSubKey(sLocalMachineDownloadType, true);
@@ -501,6 +506,7 @@ namespace WebEcs
 						rkLocalMachine.SetValue("", "WordPad.Document.1");
 						rkLocalMachine.Close();
 					}
+					rkLocalMachine.Close();
 				}
 			}
 			catch(Exception e)
@@ -539,7 +545,7 @@ namespace WebEcs
 				if(rkLocalMachine != null)
 				{
 					// remove the wordapd key, if found
-					rkLocalMachine.DeleteValue("WordPad.Document.1");
+					rkLocalMachine.DeleteValue("WordPad.Document.1", false);
 				}
 			}
 			catch(Exception e)
@@ -1440,6 +1446,10 @@ namespace WebEcs
 									return true;
 								}
 							case 6:
+								if (OsVersion.Version.Minor == 1)
+								{
+									goto case 7;
+								}
 								WriteCaptureFile("Using Windows Vista", 0);
 								this.eOsVersion = WindowsOsVersions.WindowsVista;
 								return true;
@@ -1482,7 +1492,7 @@ namespace WebEcs
 			{
 				WriteCaptureFile("Checking Internet Explorer version (7 or later is required)", 0);
 
-				rkLocalMachine		= Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Internet Explorer", true);
+				rkLocalMachine		= Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Internet Explorer");
 
 				string sVersion			= (string)rkLocalMachine.GetValue("Version");
 			

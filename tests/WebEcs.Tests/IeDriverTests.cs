@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Xml;
 using SHDocVw;
@@ -83,6 +84,9 @@ public class IeDriverTests : IDisposable
 		ie.WriteActivityFile("Web page not loading");
 
 		Assert.Matches(@"<IedMessage>\[[^\]]+\] Logging in</IedMessage>", workspace.Read("driver.log"));
+		// the wait timer writes from a pool thread while the caller writes too
+		Parallel.For(0, 4, thread => { for (int i = 0; i < 2000; i++) ie.WriteCaptureLogMessage("entry " + thread + "-" + i, 0); });
+		Assert.Equal(8000, Regex.Matches(workspace.Read("driver.log"), @"<IedMessage>\[[^\]<]+\] entry \d-\d+</IedMessage>").Count);
 		string activity = workspace.Read(WebEcsBase.WEB_ECS_ACTIVITY_FILE);
 		Assert.Contains("<ActMessage>Web page loading</ActMessage>", activity);
 		Assert.DoesNotContain("not loading", activity);
@@ -119,6 +123,10 @@ public class IeDriverTests : IDisposable
 		Open("/buttons", page);
 		Assert.True(ie.ClickButtonWithValue("BUTTON", "Send", false));
 		Assert.Single(site.Requests("GET /sent?send="));
+
+		Open("/buttons", page);
+		Assert.True(ie.ClickButtonWithValue("INPUT", "Go", false));
+		Assert.Equal(2, site.Requests("POST /posted").Count);
 
 		Open("/buttons", page);
 		Assert.Equal("A", ie.GetElementById("next").tagName);
@@ -208,6 +216,13 @@ public class IeDriverTests : IDisposable
 		Assert.Equal("", Within(() => ie.SetDropBoxWithFilter("plan", "Gold", "North", false)));
 		Open("/pick", DROP_BOXES);
 		Assert.Equal("", Within(() => ie.SetDropBoxWithFilters("plan", "Gold", "2025", "East", false)));
+
+		// an option without text ends the walk as well
+		string blank = "<html><body><form><select name='plan'><option>Gold 2024 East</option><option></option><option>Gold 2025 West</option></select></form></body></html>";
+		Open("/blank", blank);
+		Assert.Equal("", Within(() => ie.SetDropBoxWithFilter("plan", "Gold", "North", false)));
+		Open("/blank", blank);
+		Assert.Equal("", Within(() => ie.SetDropBoxWithFilters("plan", "Gold", "2025", "North", false)));
 	}
 
 	// a drop-box walk that does not end fails instead of hanging the run

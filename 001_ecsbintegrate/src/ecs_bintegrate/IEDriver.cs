@@ -62,8 +62,11 @@ namespace WebEcs
 		{
 			// Add time to the log message
 			string szTimeString = "[" + DateTime.Now.ToLongTimeString() + "] ";
-			IedXmlCaptureWriter.WriteElementString(IED_LOG_MESSAGE, szTimeString + szLogMessage);
-			IedXmlCaptureWriter.Flush();
+			lock (IedXmlCaptureWriter)
+			{
+				IedXmlCaptureWriter.WriteElementString(IED_LOG_MESSAGE, szTimeString + szLogMessage);
+				IedXmlCaptureWriter.Flush();
+			}
 		}
 
 		public void WriteActivityFile(string szMessage)
@@ -86,6 +89,7 @@ namespace WebEcs
 		public void Quit()
 		{
 			ieMain.Quit();
+			GC.SuppressFinalize(this);
 		}
 
 		public void Stop()
@@ -219,16 +223,26 @@ namespace WebEcs
             tmWaitTimer.Elapsed += new ElapsedEventHandler(OnWaitTimer);
             tmWaitTimer.Interval = 5000;
             tmWaitTimer.Start();
+
+			// Here is the timer that will cancel the wait
+			//
+			System.Timers.Timer tmCancelTimer = new System.Timers.Timer();
+			tmCancelTimer.Elapsed += new ElapsedEventHandler(OnCancelTimer);
+			tmCancelTimer.Interval = 60000;
+			tmCancelTimer.AutoReset = false;
+			tmCancelTimer.Start();
             
 			// Here's the actual wait
 			//
-			while (tagREADYSTATE.READYSTATE_COMPLETE != (tagREADYSTATE)ieMain.ReadyState || ieMain.Busy)
+			while ((tagREADYSTATE.READYSTATE_COMPLETE != (tagREADYSTATE)ieMain.ReadyState || ieMain.Busy) && !bWaitTimerCanceled)
 			{
 			}
 
-			// Stop the wait timer
+			// Stop the wait timers
 			//
 			tmWaitTimer.Stop();
+			tmCancelTimer.Stop();
+			bWaitTimerCanceled = false;
 			WriteCaptureLogMessage("IE Driver method WaitForPageLoad() complete", 0);
 		}
 
@@ -414,7 +428,7 @@ namespace WebEcs
 			IEnumerator enumer = elements.GetEnumerator();
 			while(enumer.MoveNext()) {
 				HTMLInputElement HtmlElement = (HTMLInputElement)enumer.Current;
-				if (HtmlElement.outerText == ElementValue)
+				if (HtmlElement.value == ElementValue || HtmlElement.outerText == ElementValue)
 				{
 					WriteCaptureLogMessage("IE Driver method GetElementByValueOnce() complete", 0);
 					return HtmlElement;
@@ -767,7 +781,7 @@ namespace WebEcs
 					string szInnerText = HtmlElement.innerText;
 					// If there is a leading or trailing space, I am not to worry, it's a unique sentence
 					//
-					if (szInnerText.Equals(LinkName) || szInnerText.Equals(LinkName + " ") || szInnerHTML.Equals(LinkName) || szInnerHTML.Equals(LinkName + " ") || szInnerText.Equals(" " + LinkName + " ") || szInnerHTML.Equals(" " + LinkName + " "))
+					if (szInnerText != null && (szInnerText.Equals(LinkName) || szInnerText.Equals(LinkName + " ") || szInnerHTML.Equals(LinkName) || szInnerHTML.Equals(LinkName + " ") || szInnerText.Equals(" " + LinkName + " ") || szInnerHTML.Equals(" " + LinkName + " ")))
 					{
 						System.Threading.Thread.Sleep(3000);
 						HtmlElement.click();
@@ -1209,9 +1223,11 @@ namespace WebEcs
 		{
 			WriteCaptureLogMessage("IE Driver method CreateTextFileFromDocument() accessed", 0);
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			StreamWriter sw = new StreamWriter(FilePathName);
-			sw.Write(((DispHTMLDocument)htmldoc).body.innerText);
-			sw.Close();
+			using (StreamWriter sw = new StreamWriter(FilePathName))
+			{
+				sw.Write(((DispHTMLDocument)htmldoc).body.innerText);
+				sw.Close();
+			}
 			WriteCaptureLogMessage("IE Driver method CreateTextFileFromDocument() complete", 0);
 		}
 
@@ -1219,9 +1235,11 @@ namespace WebEcs
 		{
 			WriteCaptureLogMessage("IE Driver method CreateHtmlFileFromDocument() accessed", 0);
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			StreamWriter sw = new StreamWriter(FilePathName);
-			sw.Write(((DispHTMLDocument)htmldoc).body.innerHTML);
-			sw.Close();
+			using (StreamWriter sw = new StreamWriter(FilePathName))
+			{
+				sw.Write(((DispHTMLDocument)htmldoc).body.innerHTML);
+				sw.Close();
+			}
 			WriteCaptureLogMessage("IE Driver method CreateHtmlFileFromDocument() complete", 0);
 		}
 
@@ -1334,7 +1352,8 @@ namespace WebEcs
 						}
 						else if (HtmlElement.innerText.Trim().Length == 0)
 						{
-							// If we haven't found the drop box options, we need to keep looping
+							// An option without text ends the walk: looping again would find it again
+							DropBoxFound = false;
 							break;
 						}
 						else
@@ -1381,10 +1400,11 @@ namespace WebEcs
 							WriteCaptureLogMessage("IE Driver method SetDropBoxWithFilters() complete", 0);
 							return HtmlElement.innerHTML;
 						}
-						// If we cannot find innerText then we need to cycle through the elements again
+						// If we cannot find innerText then the walk ends: looping again would find it again
 						//
 						else if (HtmlElement.innerText.Trim().Length == 0)
 						{
+							DropBoxFound = false;
 							break;
 						}
 						else
@@ -2051,6 +2071,7 @@ namespace WebEcs
 						//
 						System.Threading.Thread.Sleep(2000);
 					}
+					break;
 				}
 			}
 			WriteCaptureLogMessage("IE Driver method SubmitFormByLegend() complete", 0);
