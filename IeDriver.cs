@@ -159,7 +159,7 @@ namespace WebEcs
 			string szLocationName = "";
 			object targetFrame = Missing.Value;
 			object szUrl = sUrl;
-			object Flags = (object)(default(BrowserNavConstants));
+			object Flags = default(BrowserNavConstants);
 
 			// Set up the IE driver to navigate
 			//
@@ -205,7 +205,7 @@ namespace WebEcs
 			WriteCaptureLogMessage("IE Driver method simple NavigateToUrl() accessed", 0);
 			object targetFrame = Missing.Value;
 			object szUrl = sUrl;
-			object Flags = (object)(default(BrowserNavConstants));
+			object Flags = default(BrowserNavConstants);
 
 			// Set up the IE driver to navigate
 			//
@@ -353,13 +353,13 @@ namespace WebEcs
 			WriteCaptureLogMessage("IE Driver method GetElement() accessed", 0);
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
 			WriteCaptureLogMessage("IE Driver method GetElement() complete", 0);
-			return (HTMLInputElement)(((DispHTMLDocument)htmldoc).all.item(ElementName, 0));
+			return (HTMLInputElement)(htmldoc.all.item(ElementName, 0));
 		}
 
 		public void SetElement(string ElementName, string Value)
 		{
 			WriteCaptureLogMessage("IE Driver method SetElement() accessed", 0);
-			HTMLInputElement editbox = (HTMLInputElement)(((DispHTMLDocument)(HTMLDocument)this.ieMain.Document).all.item(ElementName, 0));
+			HTMLInputElement editbox = (HTMLInputElement)(((HTMLDocument)this.ieMain.Document).all.item(ElementName, 0));
 			editbox.value = Value;
 			WriteCaptureLogMessage("IE Driver method SetElement() complete", 0);
 		}
@@ -368,11 +368,11 @@ namespace WebEcs
 		{
 			WriteCaptureLogMessage("IE Driver method GetElementById() accessed", 0);
 			HTMLDocument htmldoc = (HTMLDocument)this.ieMain.Document;
-			IHTMLElement Element = ((DispHTMLDocument)htmldoc).getElementById(ElementId);
+			IHTMLElement Element = htmldoc.getElementById(ElementId);
 			for (int i=0; ((Element == null) && (i<10)); i++)
 			{
 				System.Threading.Thread.Sleep(1000);
-				Element = ((DispHTMLDocument)htmldoc).getElementById(ElementId);
+				Element = htmldoc.getElementById(ElementId);
 			}
 			WriteCaptureLogMessage("IE Driver method GetElementById() complete", 0);
 			return Element;
@@ -390,7 +390,7 @@ namespace WebEcs
 		{
 			WriteCaptureLogMessage("IE Driver method GetElementByValueOnce() accessed", 0);
 			HTMLDocument htmldoc = (HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).getElementsByTagName(TagName);
+			IHTMLElementCollection elements = htmldoc.getElementsByTagName(TagName);
 			IEnumerator enumer = elements.GetEnumerator();
 			while(enumer.MoveNext()) {
 				IHTMLElement HtmlElement = (IHTMLElement)enumer.Current;
@@ -424,7 +424,7 @@ namespace WebEcs
 		{
 			WriteCaptureLogMessage("IE Driver method GetElementByValueOnce() accessed", 0);
 			HTMLDocument htmldoc = (HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).getElementsByTagName(TagName);
+			IHTMLElementCollection elements = htmldoc.getElementsByTagName(TagName);
 			IEnumerator enumer = elements.GetEnumerator();
 			while(enumer.MoveNext()) {
 				HTMLInputElement HtmlElement = (HTMLInputElement)enumer.Current;
@@ -681,7 +681,7 @@ namespace WebEcs
 		{
 			WriteCaptureLogMessage("IE Driver method ClickLink() accessed", 0);
 			HTMLDocument htmldoc = (HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection elements = htmldoc.all;
 			string szOrigURL;
 			string szNewURL;
 
@@ -772,7 +772,7 @@ namespace WebEcs
 		{
 			WriteCaptureLogMessage("IE Driver method ClickExactLink() accessed", 0);
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection elements = htmldoc.all;
 			IEnumerator enumer = elements.GetEnumerator();
 			while(enumer.MoveNext()){
 				IHTMLElement HtmlElement = (IHTMLElement)enumer.Current;
@@ -805,7 +805,7 @@ namespace WebEcs
 		{
 			WriteCaptureLogMessage("IE Driver method ClickIconButtonLink() accessed", 0);
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection elements = htmldoc.all;
 			IEnumerator enumer = elements.GetEnumerator();
 			// Within out method, we're only looking for a name of a link within the link.  This link contains the target name of the file, and we need to search its inner html
 			// to find only those icon buttons below the name of that file
@@ -847,7 +847,7 @@ namespace WebEcs
 		{
 			WriteCaptureLogMessage("IE Driver method ClickLinkWithFilter() accessed", 0);
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection elements = htmldoc.all;
 			string szOrigURL;
 			string szNewURL;
 
@@ -941,7 +941,7 @@ namespace WebEcs
 		{
 			WriteCaptureLogMessage("IE Driver method ClickLinkWithoutFilter() accessed", 0);
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection elements = htmldoc.all;
 			string szOrigURL;
 			string szNewURL;
 
@@ -1035,7 +1035,7 @@ namespace WebEcs
 		{
 			WriteCaptureLogMessage("IE Driver method ClickLinkWithFilters() accessed", 0);
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection elements = htmldoc.all;
 			string szOrigURL;
 			string szNewURL;
 
@@ -1129,7 +1129,7 @@ namespace WebEcs
 		{
 			WriteCaptureLogMessage("IE Driver method ClickLinkWithoutFilters() accessed", 0);
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection elements = htmldoc.all;
 			string szOrigURL;
 			string szNewURL;
 
@@ -1225,7 +1225,7 @@ namespace WebEcs
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
 			using (StreamWriter sw = new StreamWriter(FilePathName))
 			{
-				sw.Write(((DispHTMLDocument)htmldoc).body.innerText);
+				sw.Write(htmldoc.body.innerText);
 				sw.Close();
 			}
 			WriteCaptureLogMessage("IE Driver method CreateTextFileFromDocument() complete", 0);
@@ -1237,7 +1237,7 @@ namespace WebEcs
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
 			using (StreamWriter sw = new StreamWriter(FilePathName))
 			{
-				sw.Write(((DispHTMLDocument)htmldoc).body.innerHTML);
+				sw.Write(htmldoc.body.innerHTML);
 				sw.Close();
 			}
 			WriteCaptureLogMessage("IE Driver method CreateHtmlFileFromDocument() complete", 0);
@@ -1250,7 +1250,7 @@ namespace WebEcs
 			bool DropBoxFound = false;
 			while(flag == -1){
 				HTMLDocument htmldoc = (HTMLDocument)this.ieMain.Document;
-				IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+				IHTMLElementCollection elements = htmldoc.all;
 				DropBoxFound = false;
 				IEnumerator enumer = elements.GetEnumerator();
 				while(enumer.MoveNext()){
@@ -1292,7 +1292,7 @@ namespace WebEcs
 			bool DropBoxFound = false;
 			while(flag == -1){
 				HTMLDocument htmldoc = (HTMLDocument)this.ieMain.Document;
-				IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+				IHTMLElementCollection elements = htmldoc.all;
 				DropBoxFound = false;
 				IEnumerator enumer = elements.GetEnumerator();
 				while(enumer.MoveNext()){
@@ -1335,7 +1335,7 @@ namespace WebEcs
 			while ( flag == -1 )
 			{
 				HTMLDocument htmldoc = (HTMLDocument)this.ieMain.Document;
-				IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+				IHTMLElementCollection elements = htmldoc.all;
 				DropBoxFound = false;
 				IEnumerator enumer = elements.GetEnumerator();
 				while(enumer.MoveNext()){
@@ -1384,7 +1384,7 @@ namespace WebEcs
 			while ( flag == -1 )
 			{
 				HTMLDocument htmldoc = (HTMLDocument)this.ieMain.Document;
-				IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+				IHTMLElementCollection elements = htmldoc.all;
 				DropBoxFound = false;
 				IEnumerator enumer = elements.GetEnumerator();
 				while(enumer.MoveNext())
@@ -1453,7 +1453,7 @@ namespace WebEcs
 		{
 			WriteCaptureLogMessage("IE Driver method CheckToClickCheckbox() accessed", 0);
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection Checkboxes = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection Checkboxes = htmldoc.all;
 			IEnumerator enumer = Checkboxes.GetEnumerator();
 			while(enumer.MoveNext())
 			{
@@ -1481,7 +1481,7 @@ namespace WebEcs
 		{
 			WriteCaptureLogMessage("IE Driver method CheckPageForError() accessed", 0);
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection elements = htmldoc.all;
 			IEnumerator enumer = elements.GetEnumerator();
 			WriteCaptureLogMessage("Searching for error string '" + szError + "'", 0);
 			while(enumer.MoveNext()){
@@ -1502,7 +1502,7 @@ namespace WebEcs
 		{
 			WriteCaptureLogMessage("IE Driver method CheckPageForMessage() accessed", 0);
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection elements = htmldoc.all;
 			IEnumerator enumer = elements.GetEnumerator();
 			WriteCaptureLogMessage("Searching for message string '" + szMessage + "'", 0);
 			while(enumer.MoveNext()){
@@ -1523,7 +1523,7 @@ namespace WebEcs
 		{
 			WriteCaptureLogMessage("IE Driver method GetFileNames() accessed", 0);
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection elements = htmldoc.all;
 			IEnumerator enumer = elements.GetEnumerator();
 			int count = 0;
 			WriteCaptureLogMessage("Searching for file names for download types", 0);
@@ -1553,7 +1553,7 @@ namespace WebEcs
 		public void GetExactFileNames(string[] FileNames, string[] FileTypes)
 		{
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection elements = htmldoc.all;
 			IEnumerator enumer = elements.GetEnumerator();
 			int count = 0;
 			while(enumer.MoveNext())
@@ -1581,7 +1581,7 @@ namespace WebEcs
 		{
 			WriteCaptureLogMessage("IE Driver method GetFileNamesAndLinks() accessed", 0);
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection elements = htmldoc.all;
 			IEnumerator enumer = elements.GetEnumerator();
 			int count = 0;
 			while(enumer.MoveNext())
@@ -1617,7 +1617,7 @@ namespace WebEcs
 		{
 			WriteCaptureLogMessage("IE Driver method GetFileNamesAndLinksWithFilter() accessed", 0);
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection elements = htmldoc.all;
 			IEnumerator enumer = elements.GetEnumerator();
 			int count = 0;
 			while(enumer.MoveNext())
@@ -1656,7 +1656,7 @@ namespace WebEcs
 		{
 			WriteCaptureLogMessage("IE Driver method GetFileNamesAndLinksWithoutFilter() accessed", 0);
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection elements = htmldoc.all;
 			IEnumerator enumer = elements.GetEnumerator();
 			int count = 0;
 			while(enumer.MoveNext())
@@ -1691,7 +1691,7 @@ namespace WebEcs
 		public void GetExclusiveFileNames(string[] FileNames, string[] FileTypes, string ExcludeLabel)
 		{
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection elements = htmldoc.all;
 			IEnumerator enumer = elements.GetEnumerator();
 			int count = 0;
 			while(enumer.MoveNext())
@@ -1718,7 +1718,7 @@ namespace WebEcs
 		public void GetExactExclusiveFileNames(string[] FileNames, string[] FileTypes, string ExcludeLabel)
 		{
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection elements = htmldoc.all;
 			IEnumerator enumer = elements.GetEnumerator();
 			int count = 0;
 			while(enumer.MoveNext())
@@ -1745,7 +1745,7 @@ namespace WebEcs
 		public void GetFilteredFileNamesByAnchor(string[] FileNames, string[] FileTypes, string ExcludeLabel)
 		{
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection elements = htmldoc.all;
 			IEnumerator enumer = elements.GetEnumerator();
 			int count = 0;
 			while(enumer.MoveNext())
@@ -1772,7 +1772,7 @@ namespace WebEcs
 		public void GetFilteredFileNamesByBoldText(string[] FileNames, string[] FileTypes, string ExcludeLabel)
 		{
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection elements = htmldoc.all;
 			IEnumerator enumer = elements.GetEnumerator();
 			int count = 0;
 			while(enumer.MoveNext())
@@ -1799,7 +1799,7 @@ namespace WebEcs
 		public void GetFileNamesByAnchorAndRange(string[] sFileNames, string[] sFileTypes, string[] sRange)
 		{
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection elements = htmldoc.all;
 			IEnumerator enumer = elements.GetEnumerator();
 			int count = 0;
 			while(enumer.MoveNext())
@@ -1836,7 +1836,7 @@ namespace WebEcs
 		public void GetFileNamesByTableAndRange(string[] sFileNames, string[] sFileTypes, string[] sRange)
 		{
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection elements = htmldoc.all;
 			IEnumerator enumer = elements.GetEnumerator();
 			int count = 0;
 			bool filetype = false;
@@ -1888,7 +1888,7 @@ namespace WebEcs
 		public string GetBoldTextContentsInParagraph(string sFilter)
 		{
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection elements = htmldoc.all;
 			IEnumerator enumer = elements.GetEnumerator();
 			bool bfound = false;
 			while(enumer.MoveNext())
@@ -1919,7 +1919,7 @@ namespace WebEcs
 			WriteCaptureLogMessage("IE Driver method SubmitFormByName() accessed", 0);
 			string szOrigURL;
 			string szNewURL;
-			HTMLFormElement HtmlForm = (HTMLFormElement)(((DispHTMLDocument)(HTMLDocument)this.ieMain.Document).all.item(sFormName, 0));
+			HTMLFormElement HtmlForm = (HTMLFormElement)(((HTMLDocument)this.ieMain.Document).all.item(sFormName, 0));
 
 			// Get the current URL
 			//
@@ -1996,7 +1996,7 @@ namespace WebEcs
 		{
 			WriteCaptureLogMessage("IE Driver method SubmitFormByLegend() accessed", 0);
 			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
-			IHTMLElementCollection elements = ((DispHTMLDocument)htmldoc).all;
+			IHTMLElementCollection elements = htmldoc.all;
 			string szOrigURL;
 			string szNewURL;
 			bool bSuccess = false;
@@ -2081,7 +2081,7 @@ namespace WebEcs
 		public void SubmitFormThatEditBoxIsIn(string EditboxName)
 		{
 			HTMLInputElement Editbox = this.GetElement(EditboxName);
-			IHTMLFormElement form = ((DispHTMLInputElement)Editbox).form;
+			IHTMLFormElement form = Editbox.form;
             if (form != null)
             {
                 form.submit();

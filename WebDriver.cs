@@ -304,7 +304,7 @@ namespace WebEcs
       object oHeaders = null;
 
       // open the specified URL
-      ((DispHTMLDocument)(webMain.Document.DomDocument as HTMLDocument)).open(sUrlToOpen, oReplace, oReferrer, oHeaders);
+      (webMain.Document.DomDocument as HTMLDocument).open(sUrlToOpen, oReplace, oReferrer, oHeaders);
     }
 
     #endregion VariaiousMethods
@@ -428,7 +428,7 @@ namespace WebEcs
 
       WriteCaptureLogMessage("IE Driver method GetElement() complete", 0);
 
-      return ((HTMLInputElement)((DispHTMLDocument)document).all.item(sElementName, 0));
+      return ((HTMLInputElement)document.all.item(sElementName, 0));
     }
 
     public void SetElement(string sElementName, string sValue)
@@ -436,8 +436,8 @@ namespace WebEcs
       WriteCaptureLogMessage("IE Driver method SetElement() accessed", 0);
 
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
-      HTMLInputElement inp = (HTMLInputElement)((DispHTMLDocument)doc).all.item(sElementName, 0);
-      ((DispHTMLInputElement)inp).value = sValue;
+      HTMLInputElement inp = (HTMLInputElement)doc.all.item(sElementName, 0);
+      inp.value = sValue;
 
       WriteCaptureLogMessage("IE Driver method SetElement() complete", 0);
     }
@@ -448,12 +448,12 @@ namespace WebEcs
 
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
-      IHTMLElement element = ((DispHTMLDocument)doc).getElementById(sElementId);
+      IHTMLElement element = doc.getElementById(sElementId);
 
       for (int i = 0; element == null && i < 10; i++)
       {
         System.Threading.Thread.Sleep(1000);
-        element = ((DispHTMLDocument)doc).getElementById(sElementId);
+        element = doc.getElementById(sElementId);
       }
 
       WriteCaptureLogMessage("IE Driver method GetElementById() complete", 0);
@@ -479,7 +479,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection Tags = ((DispHTMLDocument)doc).getElementsByTagName(sTagName);
+      IHTMLElementCollection Tags = doc.getElementsByTagName(sTagName);
 
       IEnumerator e = Tags.GetEnumerator();
 
@@ -524,13 +524,13 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       HTMLInputElement element;
-      IHTMLElementCollection Tags = ((DispHTMLDocument)doc).getElementsByTagName(sTagName);
+      IHTMLElementCollection Tags = doc.getElementsByTagName(sTagName);
       IEnumerator e = Tags.GetEnumerator();
 
       while (e.MoveNext())
       {
         element = (HTMLInputElement)e.Current;
-        if (((DispHTMLInputElement)element).value == sElementValue || ((DispHTMLInputElement)element).outerText == sElementValue)
+        if (element.value == sElementValue || element.outerText == sElementValue)
         {
           WriteCaptureLogMessage("IE Driver method GetInputElementByValueOnce() complete", 0);
           return element;
@@ -593,13 +593,13 @@ namespace WebEcs
       HTMLInputElement element = GetElement(sButtonName);
 
       WriteCaptureLogMessage("Setting active button '" + sButtonName + "'", 0);
-      ((DispHTMLInputElement)element).setActive();
+      element.setActive();
 
       WriteCaptureLogMessage("Clearing attributes for button '" + sButtonName + "'", 0);
-      ((DispHTMLInputElement)element).clearAttributes();
+      element.clearAttributes();
 
       WriteCaptureLogMessage("Clicking on button '" + sButtonName + "'", 0);
-      ((DispHTMLInputElement)element).click();
+      element.click();
 
       WriteCaptureLogMessage("IE Driver method ClickButton() complete", 0);
 
@@ -613,13 +613,13 @@ namespace WebEcs
       HTMLInputElement element = GetInputElementByValue(sButtonName, sButtonValue);
 
       WriteCaptureLogMessage("Setting active button '" + sButtonName + "'", 0);
-      ((DispHTMLInputElement)element).setActive();
+      element.setActive();
 
       WriteCaptureLogMessage("Clearing attributes for button '" + sButtonName + "'", 0);
-      ((DispHTMLInputElement)element).clearAttributes();
+      element.clearAttributes();
 
       WriteCaptureLogMessage("Clicking on button '" + sButtonName + "'", 0);
-      ((DispHTMLInputElement)element).click();
+      element.click();
 
       WriteCaptureLogMessage("IE Driver method ClickButtonWithValue() complete", 0);
 
@@ -633,7 +633,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       WriteCaptureLogMessage("Searching for link '" + sLinkName + "'", 0);
@@ -673,7 +673,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       WriteCaptureLogMessage("Searching for link '" + sLinkName + "'", 0);
@@ -715,7 +715,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       WriteCaptureLogMessage("Searching for link '" + sLinkName + "' that contain the filter '" + sFilter + "'", 0);
@@ -758,7 +758,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       WriteCaptureLogMessage("Searching for link '" + sLinkName + "' while ignoring links with filter '" + sFilter + "'", 0);
@@ -801,7 +801,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       WriteCaptureLogMessage("Searching for link '" + sLinkName + "' that contain the filters", 0);
@@ -857,7 +857,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       WriteCaptureLogMessage("Searching for link '" + sLinkName + "' that contain the filters", 0);
@@ -913,7 +913,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       bool bFilenameFound = false;
@@ -965,7 +965,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection	allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection	allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
          
       while (e.MoveNext())
@@ -995,10 +995,10 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
       HTMLInputElement element = GetElement(sEditBoxName);
 
-      WriteCaptureLogMessage("Retrieved value '" + ((DispHTMLInputElement)element).value + "' from edit box '" + sEditBoxName + "'", 0);
+      WriteCaptureLogMessage("Retrieved value '" + element.value + "' from edit box '" + sEditBoxName + "'", 0);
       WriteCaptureLogMessage("IE Driver method GetEditBoxValue() complete", 0);
 
-      return (((DispHTMLInputElement)element).value);
+      return (element.value);
     }
 
     public void SetEditBoxValue(string sEditBoxName, string sValue)
@@ -1009,10 +1009,10 @@ namespace WebEcs
       HTMLInputElement element = GetElement(sEditBoxName);
 
       WriteCaptureLogMessage("Setting focus on edit box '" + sEditBoxName + "'", 0);
-      ((DispHTMLInputElement)element).focus();
+      element.focus();
 
       WriteCaptureLogMessage("Setting value '" + sValue + "' on edit box '" + sEditBoxName + "'", 0);
-      ((DispHTMLInputElement)element).value = sValue;
+      element.value = sValue;
 
       WriteCaptureLogMessage("IE Driver method EditboxSet() complete", 0);
     }
@@ -1024,7 +1024,7 @@ namespace WebEcs
       HTMLInputElement element = GetElement(sEditBoxName);
 
       WriteCaptureLogMessage("Clicking edit box '" + sEditBoxName + "'", 0);
-      ((DispHTMLInputElement)element).click();
+      element.click();
 
       WriteCaptureLogMessage("IE Driver method ClickEditBox() complete", 0);
     }
@@ -1037,10 +1037,10 @@ namespace WebEcs
       HTMLInputElement element = GetElement(sEditBoxName);
 
       WriteCaptureLogMessage("Clicking edit box '" + sEditBoxName + "'", 0);
-      ((DispHTMLInputElement)element).click();
+      element.click();
 
       WriteCaptureLogMessage("Setting value '" + sValue + "' on edit box '" + sEditBoxName + "'", 0);
-      ((DispHTMLInputElement)element).value = sValue;
+      element.value = sValue;
 
       WriteCaptureLogMessage("IE Driver method EditboxClickAndSet() complete", 0);
     }
@@ -1057,7 +1057,7 @@ namespace WebEcs
         HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
         IHTMLElement element;
-        IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+        IHTMLElementCollection allElements = doc.all;
 
         bFoundDropBox = false;
 
@@ -1110,7 +1110,7 @@ namespace WebEcs
       HTMLDocument doc = webMain.Document.DomDocument as HTMLDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       while (e.MoveNext())
@@ -1182,7 +1182,7 @@ namespace WebEcs
         HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
         IHTMLElement element;
-        IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+        IHTMLElementCollection allElements = doc.all;
 
         bFoundDropBox = false;
 
@@ -1240,7 +1240,7 @@ namespace WebEcs
         HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
         IHTMLElement element;
-        IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+        IHTMLElementCollection allElements = doc.all;
 
         bFoundDropBox = false;
 
@@ -1304,7 +1304,7 @@ namespace WebEcs
         HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
         IHTMLElement element;
-        IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+        IHTMLElementCollection allElements = doc.all;
 
         bFoundDropBox = false;
 
@@ -1360,10 +1360,10 @@ namespace WebEcs
 
     public void FireEventForDropBox(string sDropBoxName, string sEventName)
     {
-      HTMLSelectElement objSelectElement = ((DispHTMLDocument)(webMain.Document.DomDocument as HTMLDocument)).all.item(sDropBoxName, 0) as HTMLSelectElement;
+      HTMLSelectElement objSelectElement = (webMain.Document.DomDocument as HTMLDocument).all.item(sDropBoxName, 0) as HTMLSelectElement;
 
       // The following line gets the document that holds the drop box.
-      IHTMLDocument4 doc = ((DispHTMLSelectElement)objSelectElement).document as IHTMLDocument4;
+      IHTMLDocument4 doc = objSelectElement.document as IHTMLDocument4;
       
       object oNull = null;
       object oEvent = doc.CreateEventObject(ref oNull);
@@ -1378,7 +1378,7 @@ namespace WebEcs
 
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
-      IHTMLFormElement form = (IHTMLFormElement)((DispHTMLDocument)doc).all.item(sFormName, 0);
+      IHTMLFormElement form = (IHTMLFormElement)doc.all.item(sFormName, 0);
 
       WriteCaptureLogMessage("Submitting form '" + sFormName + "'", 0);
       form.submit();
@@ -1394,7 +1394,7 @@ namespace WebEcs
 
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
 
       bool bFoundLegend = false;
 
@@ -1424,7 +1424,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       bool bFoundFilter = false;
@@ -1468,7 +1468,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       WriteCaptureLogMessage("Searching for message string '" + sMessage + "'", 0);
@@ -1501,7 +1501,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       WriteCaptureLogMessage("Searching for error string '" + sErrorMessage + "'", 0);
@@ -1536,7 +1536,7 @@ namespace WebEcs
 
       using (StreamWriter wrtMyTextFile = new StreamWriter(sFilePathName))
       {
-        wrtMyTextFile.Write(((DispHTMLDocument)doc).body.innerText);
+        wrtMyTextFile.Write(doc.body.innerText);
         wrtMyTextFile.Close();
       }
 
@@ -1551,7 +1551,7 @@ namespace WebEcs
 
       using (StreamWriter wrtMyTextFile = new StreamWriter(sFilePathName))
       {
-        wrtMyTextFile.Write(((DispHTMLDocument)doc).body.innerHTML);
+        wrtMyTextFile.Write(doc.body.innerHTML);
         wrtMyTextFile.Close();
       }
 
@@ -1565,7 +1565,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       while (e.MoveNext())
@@ -1602,7 +1602,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       while (e.MoveNext())
@@ -1639,7 +1639,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       while (e.MoveNext())
@@ -1677,7 +1677,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       while (e.MoveNext())
@@ -1715,7 +1715,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       while (e.MoveNext())
@@ -1769,7 +1769,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       while (e.MoveNext())
@@ -1808,7 +1808,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       while (e.MoveNext())
@@ -1847,7 +1847,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       while (e.MoveNext())
@@ -1890,7 +1890,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       while (e.MoveNext())
@@ -1928,7 +1928,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       while (e.MoveNext())
@@ -1966,7 +1966,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       while (e.MoveNext())
@@ -2004,7 +2004,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       while (e.MoveNext())
@@ -2048,7 +2048,7 @@ namespace WebEcs
       HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
 
       IHTMLElement element;
-      IHTMLElementCollection allElements = ((DispHTMLDocument)doc).all;
+      IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
       string szElementOuterHtml = "";
@@ -2116,14 +2116,14 @@ namespace WebEcs
 
       object oNull = null;
 
-      ((DispHTMLDocument)doc).execCommand(sCommandToExecute, false, oNull);
+      doc.execCommand(sCommandToExecute, false, oNull);
     }
 
     public void ExecuteJavaScript3(string ScriptToExecute)
     {
       HTMLDocument doc = webMain.Document.DomDocument as HTMLDocument;
 
-      object javaScriptObject = ((DispHTMLDocument)doc).Script;
+      object javaScriptObject = doc.Script;
 
       javaScriptObject.GetType().InvokeMember(ScriptToExecute, System.Reflection.BindingFlags.InvokeMethod, null, javaScriptObject, null);
     }
@@ -2193,13 +2193,13 @@ namespace WebEcs
       HTMLInputElement element = GetElementInFrame(sFrameName, sButtonName);
 
       WriteCaptureLogMessage("Setting active button '" + sButtonName + "'", 0);
-      ((DispHTMLInputElement)element).setActive();
+      element.setActive();
 
       WriteCaptureLogMessage("Clearing attributes for button '" + sButtonName + "'", 0);
-      ((DispHTMLInputElement)element).clearAttributes();
+      element.clearAttributes();
 
       WriteCaptureLogMessage("Clicking on button '" + sButtonName + "'", 0);
-      ((DispHTMLInputElement)element).click();
+      element.click();
 
       WriteCaptureLogMessage("IE Driver method ClickButtonInFrame() complete", 0);
 
@@ -2218,16 +2218,16 @@ namespace WebEcs
       while (element != null &&
              bFoundAndClicked == false)
       {
-        if (((DispHTMLInputElement)element).value.Equals(sButtonValue))
+        if (element.value.Equals(sButtonValue))
         {
           WriteCaptureLogMessage("Setting active button '" + sButtonName + "' with value '" + sButtonValue + "'", 0);
-          ((DispHTMLInputElement)element).setActive();
+          element.setActive();
 
           WriteCaptureLogMessage("Clearing attributes for button '" + sButtonName + "' with value '" + sButtonValue + "'", 0);
-          ((DispHTMLInputElement)element).clearAttributes();
+          element.clearAttributes();
 
           WriteCaptureLogMessage("Clicking on button '" + sButtonName + "' with value '" + sButtonValue + "'", 0);
-          ((DispHTMLInputElement)element).click();
+          element.click();
 
           bFoundAndClicked = true;
         }
@@ -2254,17 +2254,17 @@ namespace WebEcs
       while (element != null &&
              bFoundAndClicked == false)
       {
-        if (((DispHTMLInputElement)element).value.Equals(sButtonValue) &&
-            ((DispHTMLInputElement)element).outerHTML.ToUpper().IndexOf(sButtonText.ToUpper()) >= 0)
+        if (element.value.Equals(sButtonValue) &&
+            element.outerHTML.ToUpper().IndexOf(sButtonText.ToUpper()) >= 0)
         {
           WriteCaptureLogMessage("Setting active button '" + sButtonName + "' with value '" + sButtonValue + "' and text '" + sButtonText + "'", 0);
-          ((DispHTMLInputElement)element).setActive();
+          element.setActive();
 
           WriteCaptureLogMessage("Clearing attributes for button '" + sButtonName + "' with value '" + sButtonValue + "' and text '" + sButtonText + "'", 0);
-          ((DispHTMLInputElement)element).clearAttributes();
+          element.clearAttributes();
 
           WriteCaptureLogMessage("Clicking on button '" + sButtonName + "' with value '" + sButtonValue + "' and text '" + sButtonText + "'", 0);
-          ((DispHTMLInputElement)element).click();
+          element.click();
 
           bFoundAndClicked = true;
         }
@@ -2286,13 +2286,13 @@ namespace WebEcs
       HTMLInputElement element = GetElementInFrameList(alFrameList, sButtonName);
 
       WriteCaptureLogMessage("Setting active button '" + sButtonName + "'", 0);
-      ((DispHTMLInputElement)element).setActive();
+      element.setActive();
 
       WriteCaptureLogMessage("Clearing attributes for button '" + sButtonName + "'", 0);
-      ((DispHTMLInputElement)element).clearAttributes();
+      element.clearAttributes();
 
       WriteCaptureLogMessage("Clicking on button '" + sButtonName + "'", 0);
-      ((DispHTMLInputElement)element).click();
+      element.click();
 
       WriteCaptureLogMessage("IE Driver method ClickButtonInFrameList() complete", 0);
 
@@ -2428,10 +2428,10 @@ namespace WebEcs
       HTMLInputElement element = (HTMLInputElement)doc.all.item(sEditBoxName, 0);
 
       WriteCaptureLogMessage("Setting focus on edit box '" + sEditBoxName + "' in frame '" + sFrameName + "'", 0);
-      ((DispHTMLInputElement)element).focus();
+      element.focus();
 
       WriteCaptureLogMessage("Setting value '" + sValue + "' on edit box '" + sEditBoxName + "'", 0);
-      ((DispHTMLInputElement)element).value = sValue;
+      element.value = sValue;
 
       WriteCaptureLogMessage("IE Driver method SetEditBoxInFrame() complete", 0);
     }
@@ -2445,10 +2445,10 @@ namespace WebEcs
       HTMLInputElement element = (HTMLInputElement)doc.all.item(sEditBoxName, 0);
 
       WriteCaptureLogMessage("Clicking edit box '" + sEditBoxName + "' in frame '" + sFrameName + "'", 0);
-      ((DispHTMLInputElement)element).click();
+      element.click();
 
       WriteCaptureLogMessage("Setting value '" + sValue + "' on edit box '" + sEditBoxName + "'", 0);
-      ((DispHTMLInputElement)element).value = sValue;
+      element.value = sValue;
 
       WriteCaptureLogMessage("IE Driver method ClickAndSetEditBoxInFrame() complete", 0);
     }
@@ -2462,10 +2462,10 @@ namespace WebEcs
       HTMLInputElement element = (HTMLInputElement)doc.all.item(sEditBoxName, 0);
 
       WriteCaptureLogMessage("Setting focus on edit box '" + sEditBoxName + "' in frame list", 0);
-      ((DispHTMLInputElement)element).focus();
+      element.focus();
 
       WriteCaptureLogMessage("Setting value '" + sValue + "' on edit box '" + sEditBoxName + "'", 0);
-      ((DispHTMLInputElement)element).value = sValue;
+      element.value = sValue;
 
       WriteCaptureLogMessage("IE Driver method SetEditBoxInFrameList() complete", 0);
     }
@@ -2479,10 +2479,10 @@ namespace WebEcs
       HTMLInputElement element = (HTMLInputElement)doc.all.item(sEditBoxName, 0);
 
       WriteCaptureLogMessage("Clicking edit box '" + sEditBoxName + "' in frame list", 0);
-      ((DispHTMLInputElement)element).click();
+      element.click();
 
       WriteCaptureLogMessage("Setting value '" + sValue + "' on edit box '" + sEditBoxName + "'", 0);
-      ((DispHTMLInputElement)element).value = sValue;
+      element.value = sValue;
 
       WriteCaptureLogMessage("IE Driver method ClickAndSetEditBoxInFrameList() complete", 0);
     }
@@ -3096,7 +3096,7 @@ namespace WebEcs
         HTMLDocument doc = (HTMLDocument)ieTarget.Document;
 
         StreamWriter wrtMyTextFile = new StreamWriter(sFilePathName);
-        wrtMyTextFile.Write(((DispHTMLDocument)doc).body.innerText);
+        wrtMyTextFile.Write(doc.body.innerText);
         wrtMyTextFile.Close();
 
         ieTarget.Quit();
