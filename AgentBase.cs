@@ -481,15 +481,13 @@ namespace WebEcs
 						break;
 					}
 
-					string sDownloadType	= sDownload;
-
-					rkSoftwareClasses		= Registry.ClassesRoot.OpenSubKey(sDownloadType, true);
+					rkSoftwareClasses		= Registry.ClassesRoot.OpenSubKey(sDownload, true);
 					// if no classes root for this file extension
 					if(rkSoftwareClasses == null)
 					{
 						WriteCaptureFile("Setting file extension '" + sDownload + "' as a recognized file type in the Windows registry", 0);
 						// create it
-						rkSoftwareClasses		= Registry.ClassesRoot.CreateSubKey(sDownloadType);
+						rkSoftwareClasses		= Registry.ClassesRoot.CreateSubKey(sDownload);
 						rkSoftwareClasses.SetValue("", "WordPad.Document.1");
 						rkSoftwareClasses.Close();
 					}

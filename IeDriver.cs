@@ -467,7 +467,6 @@ namespace WebEcs
 		public string EditboxGet(string EditboxName)
 		{
 			WriteCaptureLogMessage("IE Driver method EditboxGet() accessed", 0);
-			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
 			HTMLInputElement Editbox = this.GetElement(EditboxName);
 			WriteCaptureLogMessage("Retrieved value '" + Editbox.value + "' from edit box '" + EditboxName + "'", 0);
 			WriteCaptureLogMessage("IE Driver method EditboxGet() complete", 0);
@@ -477,7 +476,6 @@ namespace WebEcs
 		public void EditboxSet(string EditboxName, string Value)
 		{
 			WriteCaptureLogMessage("IE Driver method EditboxSet() accessed", 0);
-			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
 			HTMLInputElement Editbox = this.GetElement(EditboxName);
 			// Setting focus and value
 			//
@@ -500,7 +498,6 @@ namespace WebEcs
 		public void EditboxClickAndSet(string EditboxName, string Value)
 		{
 			WriteCaptureLogMessage("IE Driver method EditboxClickAndSet() accessed", 0);
-			mshtml.HTMLDocument htmldoc = (mshtml.HTMLDocument)this.ieMain.Document;
 			HTMLInputElement Editbox = this.GetElement(EditboxName);
 			// Give it focus by clicking on the edit box
 			//
@@ -1429,8 +1426,7 @@ namespace WebEcs
 
 		public void ExecuteCommand(string CommandToExecute, bool bWait)
 		{
-			object pvarargIn = null;
-			((mshtml.HTMLDocument)this.ieMain.Document).execCommand(CommandToExecute,false,pvarargIn);
+			((mshtml.HTMLDocument)this.ieMain.Document).execCommand(CommandToExecute,false,null);
 			if (bWait)
 			{
 				WaitForPage();
@@ -1439,10 +1435,7 @@ namespace WebEcs
 
 		public void OpenUrl(string sUrlToOpen, bool bWait)
 		{
-			object pvarargIn = null; 
-			object pvarargMimeType = null;
-			object pvarargReplace = null;
-			((mshtml.HTMLDocument)this.ieMain.Document).open(sUrlToOpen,pvarargIn,pvarargMimeType,pvarargReplace);      
+			((mshtml.HTMLDocument)this.ieMain.Document).open(sUrlToOpen,null,null,null);
 			if (bWait)
 			{
 				WaitForPage();
@@ -1807,7 +1800,6 @@ namespace WebEcs
 				IHTMLElement HtmlElement = (IHTMLElement)enumer.Current;
 				if(((HtmlElement.tagName.ToUpper()).Equals("A")))
 				{
-					string HtmlOuterHTML = HtmlElement.outerHTML;
 					string HtmlInnerHTML = HtmlElement.innerHTML;
 					foreach (string s in sFileTypes)
 					{
@@ -1840,7 +1832,6 @@ namespace WebEcs
 			IEnumerator enumer = elements.GetEnumerator();
 			int count = 0;
 			bool filetype = false;
-			string HtmlOuterHTML = "";
 			string HtmlInnerHTML = "";
 			string HtmlInnerText = "";
 			while(enumer.MoveNext())
@@ -1848,7 +1839,6 @@ namespace WebEcs
 				IHTMLElement HtmlElement = (IHTMLElement)enumer.Current;
 				if(((HtmlElement.tagName.ToUpper()).Equals("A")) && (!filetype))
 				{
-					HtmlOuterHTML = HtmlElement.outerHTML;
 					HtmlInnerHTML = HtmlElement.innerHTML;
 					HtmlInnerText = HtmlElement.innerText;
 					foreach (string s in sFileTypes)
@@ -1864,7 +1854,6 @@ namespace WebEcs
 				}
 				if(((HtmlElement.tagName.ToUpper()).Equals("TD")) && filetype)
 				{
-					HtmlOuterHTML = HtmlElement.outerHTML;
 					HtmlInnerHTML = HtmlElement.innerHTML;
 					foreach(string r in sRange)
 					{
@@ -1877,7 +1866,6 @@ namespace WebEcs
 							}
 						}
 					}
-					HtmlOuterHTML = "";
 					HtmlInnerHTML = "";
 					HtmlInnerText = "";
 					filetype = false;

@@ -286,25 +286,19 @@ namespace WebEcs
     {
       WriteCaptureLogMessage("IE Driver method NavigateToUrl() accessed", 0);
 
-      bool bSuccess = true;
-
       WriteCaptureLogMessage("Attempting to access URL '" + sUrl + "'", 0);
 
       webMain.Navigate(sUrl);
 
       WriteCaptureLogMessage("IE Driver method NavigateToUrl() complete", 0);
 
-      return (bSuccess);
+      return true;
     }
 
     public void OpenUrl(string sUrlToOpen)
     {
-      object oReplace = null;
-      object oReferrer = null;
-      object oHeaders = null;
-
       // open the specified URL
-      (webMain.Document.DomDocument as HTMLDocument).open(sUrlToOpen, oReplace, oReferrer, oHeaders);
+      (webMain.Document.DomDocument as HTMLDocument).open(sUrlToOpen, null, null, null);
     }
 
     #endregion VariaiousMethods
@@ -992,7 +986,6 @@ namespace WebEcs
     {
       WriteCaptureLogMessage("IE Driver method GetEditBoxValue() accessed", 0);
 
-      HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
       HTMLInputElement element = GetElement(sEditBoxName);
 
       WriteCaptureLogMessage("Retrieved value '" + element.value + "' from edit box '" + sEditBoxName + "'", 0);
@@ -1005,7 +998,6 @@ namespace WebEcs
     {
       WriteCaptureLogMessage("IE Driver method EditboxSet() accessed", 0);
 
-      HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
       HTMLInputElement element = GetElement(sEditBoxName);
 
       WriteCaptureLogMessage("Setting focus on edit box '" + sEditBoxName + "'", 0);
@@ -1033,7 +1025,6 @@ namespace WebEcs
     {
       WriteCaptureLogMessage("IE Driver method EditboxClickAndSet() accessed", 0);
 
-      HTMLDocument doc = (HTMLDocument)webMain.Document.DomDocument;
       HTMLInputElement element = GetElement(sEditBoxName);
 
       WriteCaptureLogMessage("Clicking edit box '" + sEditBoxName + "'", 0);
@@ -1696,9 +1687,7 @@ namespace WebEcs
                   szElementContents.ToUpper().IndexOf(s.ToUpper()) > 0)
               {
                 WriteCaptureLogMessage("Found file name '" + element.innerHTML + "'", 0);
-                string szTemp1 = element.innerText;
-                string szTemp2 = element.outerHTML;
-                htFileList[szTemp1] = szTemp2;
+                htFileList[element.innerText] = element.outerHTML;
               }
             }
           }
@@ -2051,7 +2040,6 @@ namespace WebEcs
       IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
-      string szElementOuterHtml = "";
       string szElementInnerHtml = "";
       string szElementInnerText = "";
       bool bFoundFileType = false;
@@ -2064,7 +2052,6 @@ namespace WebEcs
         {
           bFoundFileType = false;
 
-          szElementOuterHtml = element.outerHTML;
           szElementInnerHtml = element.innerHTML;
           szElementInnerText = element.innerText;
 
@@ -2084,7 +2071,6 @@ namespace WebEcs
         if (element.tagName.ToUpper().Equals("TD") &
             bFoundFileType == true)
         {
-          szElementOuterHtml = element.outerHTML;
           szElementInnerHtml = element.innerHTML;
 
           if (szElementInnerHtml != null)
@@ -2098,7 +2084,6 @@ namespace WebEcs
 
                 alFileNames.Add(szElementInnerText);
                 
-                szElementOuterHtml = "";
                 szElementInnerHtml = "";
                 szElementInnerText = "";
               }
@@ -2114,9 +2099,7 @@ namespace WebEcs
     {
       HTMLDocument doc = (webMain.Document.DomDocument as HTMLDocument);
 
-      object oNull = null;
-
-      doc.execCommand(sCommandToExecute, false, oNull);
+      doc.execCommand(sCommandToExecute, false, null);
     }
 
     public void ExecuteJavaScript3(string ScriptToExecute)
@@ -2846,7 +2829,6 @@ namespace WebEcs
       IHTMLElementCollection allElements = doc.all;
       IEnumerator e = allElements.GetEnumerator();
 
-      string szElementOuterHtml = "";
       string szElementInnerHtml = "";
       string szElementInnerText = "";
       bool bFoundFileType = false;
@@ -2859,7 +2841,6 @@ namespace WebEcs
         {
           bFoundFileType = false;
 
-          szElementOuterHtml = element.outerHTML;
           szElementInnerHtml = element.innerHTML;
           szElementInnerText = element.innerText;
 
@@ -2879,7 +2860,6 @@ namespace WebEcs
         if (element.tagName.ToUpper().Equals("TD") &
             bFoundFileType == true)
         {
-          szElementOuterHtml = element.outerHTML;
           szElementInnerHtml = element.innerHTML;
 
           if (szElementInnerHtml != null)
@@ -2893,7 +2873,6 @@ namespace WebEcs
 
                 alFileNames.Add(szElementInnerText);
 
-                szElementOuterHtml = "";
                 szElementInnerHtml = "";
                 szElementInnerText = "";
               }
