@@ -268,50 +268,50 @@ namespace WebEcs
 			if(!File.Exists(WEB_ECS_STATUS_FILE))
 			{
 				// open the file down below. nothing in the file yet
-				XmlTextWriter XmlStartup	= new XmlTextWriter(WEB_ECS_STATUS_FILE, null);
+				XmlTextWriter XmlStatusWriter	= new XmlTextWriter(WEB_ECS_STATUS_FILE, null);
 
 				// tell it to be indented
-				XmlStartup.Formatting		= System.Xml.Formatting.Indented;
+				XmlStatusWriter.Formatting		= System.Xml.Formatting.Indented;
 
 				// write the data and close it maybe later going to add to the info from the user
-				XmlStartup.WriteStartElement(WEB_ECS_STATUS_ENTRY);
+				XmlStatusWriter.WriteStartElement(WEB_ECS_STATUS_ENTRY);
 
 				// write the entry
-				XmlStartup.WriteElementString(sEntryType, sEntry);
+				XmlStatusWriter.WriteElementString(sEntryType, sEntry);
 
 				// close the xml entry maybe later going to add to the info from the user
-				XmlStartup.WriteEndElement();
+				XmlStatusWriter.WriteEndElement();
 
 				// close the xml
-				XmlStartup.Close();
+				XmlStatusWriter.Close();
 			}
 			else
 			{
-				// read the entire script and close it
-				StreamReader TextReaderStartUp	= new StreamReader(WEB_ECS_STATUS_FILE);
-				string sStartUpScript			= TextReaderStartUp.ReadToEnd();
-				TextReaderStartUp.Close();
+				// read the entire file and close it
+				StreamReader TextReaderStatus	= new StreamReader(WEB_ECS_STATUS_FILE);
+				string sOldEntries			= TextReaderStatus.ReadToEnd();
+				TextReaderStatus.Close();
 
 				// open the file down below. nothing in the file yet
-				XmlTextWriter XmlStartup	= new XmlTextWriter(WEB_ECS_STATUS_FILE, null);
+				XmlTextWriter XmlStatusWriter	= new XmlTextWriter(WEB_ECS_STATUS_FILE, null);
 
 				// tell it to be indented
-				XmlStartup.Formatting		= System.Xml.Formatting.Indented;
+				XmlStatusWriter.Formatting		= System.Xml.Formatting.Indented;
 
 				// write the old information
-				XmlStartup.WriteRaw(sStartUpScript);
+				XmlStatusWriter.WriteRaw(sOldEntries);
 
 				// write the data and close it maybe later going to add to the info from the user
-				XmlStartup.WriteStartElement(WEB_ECS_STATUS_ENTRY);
+				XmlStatusWriter.WriteStartElement(WEB_ECS_STATUS_ENTRY);
 
 				// write the entry
-				XmlStartup.WriteElementString(sEntryType, sEntry);
+				XmlStatusWriter.WriteElementString(sEntryType, sEntry);
 
 				// close the xml entry maybe later going to add to the info from the user
-				XmlStartup.WriteEndElement();
+				XmlStatusWriter.WriteEndElement();
 
 				// close the xml
-				XmlStartup.Close();
+				XmlStatusWriter.Close();
 			}
 		}	// end WriteStatusFile
 
@@ -330,52 +330,52 @@ namespace WebEcs
 			if(!File.Exists(WEB_ECS_ERROR_FILE))
 			{
 				// open the file down below. nothing in the file yet
-				XmlTextWriter XmlStartup	= new XmlTextWriter(WEB_ECS_ERROR_FILE, null);
+				XmlTextWriter XmlErrorWriter	= new XmlTextWriter(WEB_ECS_ERROR_FILE, null);
 
 				// tell it to be indented
-				XmlStartup.Formatting		= System.Xml.Formatting.Indented;
+				XmlErrorWriter.Formatting		= System.Xml.Formatting.Indented;
 
 				// write the data and close it maybe later going to add to the info from the user
-				XmlStartup.WriteStartElement(WEB_ECS_ERROR_ENTRY);
+				XmlErrorWriter.WriteStartElement(WEB_ECS_ERROR_ENTRY);
 
 				// write the error
-				XmlStartup.WriteElementString(WEB_ECS_ERROR_TYPE, sHoldType);
-				XmlStartup.WriteElementString(WEB_ECS_ERROR_MESSAGE, sMessage);
+				XmlErrorWriter.WriteElementString(WEB_ECS_ERROR_TYPE, sHoldType);
+				XmlErrorWriter.WriteElementString(WEB_ECS_ERROR_MESSAGE, sMessage);
 
 				// close the xml entry maybe later going to add to the info from the user
-				XmlStartup.WriteEndElement();
+				XmlErrorWriter.WriteEndElement();
 
 				// close the xml
-				XmlStartup.Close();
+				XmlErrorWriter.Close();
 			}
 			else
 			{
-				// read the entire script and close it
-				StreamReader TextReaderStartUp	= new StreamReader(WEB_ECS_ERROR_FILE);
-				string sStartUpScript			= TextReaderStartUp.ReadToEnd();
-				TextReaderStartUp.Close();
+				// read the entire file and close it
+				StreamReader TextReaderError	= new StreamReader(WEB_ECS_ERROR_FILE);
+				string sOldEntries			= TextReaderError.ReadToEnd();
+				TextReaderError.Close();
 
 				// open the file down below. nothing in the file yet
-				XmlTextWriter XmlStartup	= new XmlTextWriter(WEB_ECS_ERROR_FILE, null);
+				XmlTextWriter XmlErrorWriter	= new XmlTextWriter(WEB_ECS_ERROR_FILE, null);
 
 				// tell it to be indented
-				XmlStartup.Formatting		= System.Xml.Formatting.Indented;
+				XmlErrorWriter.Formatting		= System.Xml.Formatting.Indented;
 
 				// write the old information
-				XmlStartup.WriteRaw(sStartUpScript);
+				XmlErrorWriter.WriteRaw(sOldEntries);
 
 				// write the data and close it maybe later going to add to the info from the user
-				XmlStartup.WriteStartElement(WEB_ECS_ERROR_ENTRY);
+				XmlErrorWriter.WriteStartElement(WEB_ECS_ERROR_ENTRY);
 
 				// write the error
-				XmlStartup.WriteElementString(WEB_ECS_ERROR_TYPE, sHoldType);
-				XmlStartup.WriteElementString(WEB_ECS_ERROR_MESSAGE, sMessage);
+				XmlErrorWriter.WriteElementString(WEB_ECS_ERROR_TYPE, sHoldType);
+				XmlErrorWriter.WriteElementString(WEB_ECS_ERROR_MESSAGE, sMessage);
 
 				// close the xml entry maybe later going to add to the info from the user
-				XmlStartup.WriteEndElement();
+				XmlErrorWriter.WriteEndElement();
 
 				// close the xml
-				XmlStartup.Close();
+				XmlErrorWriter.Close();
 			}
 		}	// end WriteErrorFile
 
@@ -394,16 +394,16 @@ namespace WebEcs
 				if(!File.Exists(WEB_ECS_ACTIVITY_FILE))
 				{
 					// open the file down below. nothing in the file yet
-					XmlTextWriter XmlStartup	= new XmlTextWriter(WEB_ECS_ACTIVITY_FILE, null);
+					XmlTextWriter XmlActivityWriter	= new XmlTextWriter(WEB_ECS_ACTIVITY_FILE, null);
 
 					// tell it to be indented
-					XmlStartup.Formatting		= System.Xml.Formatting.Indented;
+					XmlActivityWriter.Formatting		= System.Xml.Formatting.Indented;
 
 					// write the data and close it maybe later going to add to the info from the user
-					XmlStartup.WriteElementString(WEB_ECS_ACTIVITY_MESSAGE, sMessage);
+					XmlActivityWriter.WriteElementString(WEB_ECS_ACTIVITY_MESSAGE, sMessage);
 
 					// close the xml
-					XmlStartup.Close();
+					XmlActivityWriter.Close();
 				}
 
 				sLastActivityMessage							= sMessage;
@@ -534,16 +534,16 @@ namespace WebEcs
 		***********************************************************************************************************/
 		public void CheckAttachmentExecuteRegistry()
 		{
-			RegistryKey rkLocalMachine		= null;
+			RegistryKey rkCurrentUser		= null;
 
 			try
 			{
 
-				rkLocalMachine = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\Shell\AttachmentExecute\{0002DF01-0000-0000-C000-000000000046}", true);
-				if(rkLocalMachine != null)
+				rkCurrentUser = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\Shell\AttachmentExecute\{0002DF01-0000-0000-C000-000000000046}", true);
+				if(rkCurrentUser != null)
 				{
 					// remove the wordapd key, if found
-					rkLocalMachine.DeleteValue("WordPad.Document.1", false);
+					rkCurrentUser.DeleteValue("WordPad.Document.1", false);
 				}
 			}
 			catch(Exception e)
@@ -553,9 +553,9 @@ namespace WebEcs
 			}
 			finally
 			{
-				if(rkLocalMachine != null)
+				if(rkCurrentUser != null)
 				{
-					rkLocalMachine.Close();
+					rkCurrentUser.Close();
 				}
 			}
 		}	// end CheckAttachmentExecuteRegistry()
@@ -656,23 +656,23 @@ namespace WebEcs
 		***********************************************************************************************************/
 		public void SetUrlAsAllowedSiteInRegistry(string sAllowedUrl)
 		{
-			RegistryKey rkHost			= null;
+			RegistryKey rkAllowedSites			= null;
 
 			try
 			{
 				WriteCaptureFile("Setting URL " + sAllowedUrl + " as a trusted site, allowed to have pop-ups", 0);
 
 				// open the sites always allow to have pop-ups key, if it exists
-				rkHost = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Internet Explorer\New Windows\Allow", true);
-				if(rkHost != null)
+				rkAllowedSites = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Internet Explorer\New Windows\Allow", true);
+				if(rkAllowedSites != null)
 				{
 					// of the URL is not present
-					if(rkHost.GetValue(sAllowedUrl) == null)
+					if(rkAllowedSites.GetValue(sAllowedUrl) == null)
 					{
 						// create it
-						rkHost.SetValue(sAllowedUrl, 0);
+						rkAllowedSites.SetValue(sAllowedUrl, 0);
 					}
-					rkHost.Close();
+					rkAllowedSites.Close();
 				}
 			}
 			catch(Exception e)
@@ -681,9 +681,9 @@ namespace WebEcs
 			}
 			finally
 			{
-				if(rkHost != null)
+				if(rkAllowedSites != null)
 				{
-					rkHost.Close();
+					rkAllowedSites.Close();
 				}
 			}
 		}	// end SetUrlAsAllowedSiteInRegistry
@@ -793,17 +793,17 @@ namespace WebEcs
 		***********************************************************************************************************/
 		public void SetSyncMode5InRegistry()
 		{
-			RegistryKey rkLocalMachine		= null;
+			RegistryKey rkCurrentUser		= null;
 
 			try
 			{
 				WriteCaptureFile("Setting IE SyncMode5 to always check for newer web pages", 0);
 
-				rkLocalMachine = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings", true);
-				if(rkLocalMachine != null)
+				rkCurrentUser = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings", true);
+				if(rkCurrentUser != null)
 				{
-					rkLocalMachine.SetValue("SyncMode5", 4);
-					rkLocalMachine.Close();
+					rkCurrentUser.SetValue("SyncMode5", 4);
+					rkCurrentUser.Close();
 				}
 			}
 			catch(Exception e)
@@ -812,9 +812,9 @@ namespace WebEcs
 			}
 			finally
 			{
-				if(rkLocalMachine != null)
+				if(rkCurrentUser != null)
 				{
-					rkLocalMachine.Close();
+					rkCurrentUser.Close();
 				}
 			}
 		}	// end SetSyncMode5InRegistry
@@ -829,17 +829,17 @@ namespace WebEcs
 		***********************************************************************************************************/
 		public void DisableIePopupBlocker()
 		{
-			RegistryKey rkLocalMachine		= null;
+			RegistryKey rkCurrentUser		= null;
 
 			try
 			{
 				WriteCaptureFile("Disabling IE pop-up blocker", 0);
 
-				rkLocalMachine = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings\Zones\2", true);
-				if(rkLocalMachine != null)
+				rkCurrentUser = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings\Zones\2", true);
+				if(rkCurrentUser != null)
 				{
-					rkLocalMachine.SetValue("1809", 3);
-					rkLocalMachine.Close();
+					rkCurrentUser.SetValue("1809", 3);
+					rkCurrentUser.Close();
 				}
 			}
 			catch(Exception e)
@@ -848,9 +848,9 @@ namespace WebEcs
 			}
 			finally
 			{
-				if(rkLocalMachine != null)
+				if(rkCurrentUser != null)
 				{
-					rkLocalMachine.Close();
+					rkCurrentUser.Close();
 				}
 			}
 		}	// end DisableIePopupBlocker()

@@ -2108,8 +2108,8 @@ namespace WebEcs
 
 		public void UploadFile(string sUri, string sFilePath)
 		{
-			WebClient wcDownload = new WebClient();
-			wcDownload.UploadFile(sUri, sFilePath);
+			WebClient wcUpload = new WebClient();
+			wcUpload.UploadFile(sUri, sFilePath);
 		}
 	}
 }

@@ -231,7 +231,7 @@ namespace WebEcs
 
     #endregion LogMethods
 
-    #region VariaiousMethods
+    #region VariousMethods
 
     public int GetIeHandle()
     {
@@ -301,7 +301,7 @@ namespace WebEcs
       (webMain.Document.DomDocument as HTMLDocument).open(sUrlToOpen, null, null, null);
     }
 
-    #endregion VariaiousMethods
+    #endregion VariousMethods
 
     #region WebBrowserControlMethods
 
