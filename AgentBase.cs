@@ -489,7 +489,6 @@ namespace WebEcs
 						// create it
 						rkSoftwareClasses		= Registry.ClassesRoot.CreateSubKey(sDownload);
 						rkSoftwareClasses.SetValue("", "WordPad.Document.1");
-						rkSoftwareClasses.Close();
 					}
 					rkSoftwareClasses.Close();
 
@@ -502,7 +501,6 @@ namespace WebEcs
 						// create it
 						rkLocalMachine				= Registry.LocalMachine.CreateSubKey(sLocalMachineDownloadType);
 						rkLocalMachine.SetValue("", "WordPad.Document.1");
-						rkLocalMachine.Close();
 					}
 					rkLocalMachine.Close();
 				}

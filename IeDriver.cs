@@ -1223,7 +1223,6 @@ namespace WebEcs
 			using (StreamWriter sw = new StreamWriter(FilePathName))
 			{
 				sw.Write(htmldoc.body.innerText);
-				sw.Close();
 			}
 			WriteCaptureLogMessage("IE Driver method CreateTextFileFromDocument() complete", 0);
 		}
@@ -1235,7 +1234,6 @@ namespace WebEcs
 			using (StreamWriter sw = new StreamWriter(FilePathName))
 			{
 				sw.Write(htmldoc.body.innerHTML);
-				sw.Close();
 			}
 			WriteCaptureLogMessage("IE Driver method CreateHtmlFileFromDocument() complete", 0);
 		}

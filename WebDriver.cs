@@ -1528,7 +1528,6 @@ namespace WebEcs
       using (StreamWriter wrtMyTextFile = new StreamWriter(sFilePathName))
       {
         wrtMyTextFile.Write(doc.body.innerText);
-        wrtMyTextFile.Close();
       }
 
       WriteCaptureLogMessage("IE Driver method CreateTextFileFromDocument() complete", 0);
@@ -1543,7 +1542,6 @@ namespace WebEcs
       using (StreamWriter wrtMyTextFile = new StreamWriter(sFilePathName))
       {
         wrtMyTextFile.Write(doc.body.innerHTML);
-        wrtMyTextFile.Close();
       }
 
       WriteCaptureLogMessage("IE Driver method CreateHtmlFileFromDocument() complete", 0);
