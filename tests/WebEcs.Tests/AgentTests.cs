@@ -5,7 +5,7 @@ using Microsoft.Win32;
 using WebEcs;
 using Xunit;
 
-// The agent program (A1) and its user abort (B10), run as mono WebEcs.exe in a child process
+// The agent program and its user abort, run as mono WebEcs.exe in a child process
 public class AgentTests : IDisposable
 {
 	readonly Workspace workspace = new Workspace();

@@ -9,7 +9,7 @@ using SHDocVw;
 using WebEcs;
 using Xunit;
 
-// IeDriver's jobs (I1 to I12) against pages of a local site, on the Internet Explorer stand-in
+// IeDriver's methods against pages of a local site, on the Internet Explorer stand-in
 public class IeDriverTests : IDisposable
 {
 	readonly Workspace workspace = new Workspace();

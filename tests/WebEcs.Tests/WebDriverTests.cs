@@ -7,7 +7,7 @@ using System.Xml;
 using WebEcs;
 using Xunit;
 
-// WebDriver's jobs that run outside Windows (W2 to W6); its WebBrowser control needs an X display
+// WebDriver's methods that run outside Windows; its WebBrowser control needs an X display
 public class WebDriverTests : IDisposable
 {
 	readonly Workspace workspace = new Workspace();

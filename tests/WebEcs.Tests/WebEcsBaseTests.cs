@@ -10,7 +10,7 @@ using SHDocVw;
 using WebEcs;
 using Xunit;
 
-// WebEcsBase's jobs (B1 to B9) with its real files in a fresh current directory and Mono's registry
+// WebEcsBase's methods with its real files in a fresh current directory and Mono's registry
 public class WebEcsBaseTests : IDisposable
 {
 	readonly Workspace workspace = new Workspace();
