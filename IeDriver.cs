@@ -219,30 +219,7 @@ namespace WebEcs
 			// Check if the current screen is a new one
 			//
 			WriteCaptureLogMessage("IE Driver method WaitForPageLoad() accessed", 0);
-			System.Timers.Timer tmWaitTimer = new System.Timers.Timer();
-            tmWaitTimer.Elapsed += new ElapsedEventHandler(OnWaitTimer);
-            tmWaitTimer.Interval = 5000;
-            tmWaitTimer.Start();
-
-			// Here is the timer that will cancel the wait
-			//
-			System.Timers.Timer tmCancelTimer = new System.Timers.Timer();
-			tmCancelTimer.Elapsed += new ElapsedEventHandler(OnCancelTimer);
-			tmCancelTimer.Interval = 60000;
-			tmCancelTimer.AutoReset = false;
-			tmCancelTimer.Start();
-            
-			// Here's the actual wait
-			//
-			while ((tagREADYSTATE.READYSTATE_COMPLETE != (tagREADYSTATE)ieMain.ReadyState || ieMain.Busy) && !bWaitTimerCanceled)
-			{
-			}
-
-			// Stop the wait timers
-			//
-			tmWaitTimer.Stop();
-			tmCancelTimer.Stop();
-			bWaitTimerCanceled = false;
+			WaitForPage();
 			WriteCaptureLogMessage("IE Driver method WaitForPageLoad() complete", 0);
 		}
 
